@@ -7,12 +7,13 @@ here=$(cd "$(dirname "$0")" && pwd)
 out="$here/out"
 log=$(mktemp)
 ports=$(mktemp)
-dotnet build "$here/src/Launcher.csproj" -nologo -o "$out" >"$log" 2>&1 || { cat "$log" >&2; rm -f "$log"; exit 1; }
+stub=
+trap '[ -n "$stub" ] && kill $stub 2>/dev/null; rm -f "$log" "$ports"' EXIT
+dotnet build "$here/src/Launcher.csproj" -nologo -o "$out" >"$log" 2>&1 || { cat "$log" >&2; exit 1; }
 bash "$here/stubs/build-core.sh" "$out"
 
 java "$here/stubs/LicenseServerStub.java" 0 >"$ports" &
 stub=$!
-trap 'kill $stub 2>/dev/null; rm -f "$log" "$ports"' EXIT
 until [ -s "$ports" ]; do
   kill -0 $stub 2>/dev/null || { echo "licence server stand-in did not start" >&2; exit 1; }
   sleep 0.2
